@@ -77,3 +77,28 @@ public class CheckAmmo : MixinActionable {
         ready = true;
     }
 }
+
+/// <summary>
+/// Base of the weapon logic pieces: Check passes by default and Action does nothing.
+/// </summary>
+public class MixinBase : MonoBehaviour {
+    public virtual bool Check() {
+        return true;
+    }
+
+    public virtual void Action() {
+    }
+
+    public void CheckAndAction() {
+        if (Check()) {
+            Action();
+        }
+    }
+}
+
+/// <summary>
+/// A mixin that links to another mixin it can run.
+/// </summary>
+public class MixinActionable : MixinBase {
+    public MixinBase actionMixin;
+}

@@ -12,6 +12,7 @@ public class PlayerAudioController : MonoBehaviour
     public PlayerAudioLibrary audioLibrary;
     private void Awake()
     {
+        audioSource = GetComponent<AudioSource>();
         StartCoroutine(MultiAudio());
     }
     /// <summary>

@@ -410,8 +410,7 @@ public class ShieldEnemy : WalkingController , IDamageble
             // The knockback sends the player the way the shield faces and slightly upward, scaled
             // by KnockBackForce.
             player.GetComponent<PlayerBase>().ApplyKnockback(new Vector3(-transform.localScale.x, 0.5f, 0) * KnockBackForce);      
-            // bashDamage is passed negated to GetDamaged.
-            player.GetDamaged(transform, -bashDamage);
+            player.GetDamaged(transform, bashDamage);
         }
                 
     }

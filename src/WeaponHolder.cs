@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks a point that weapons are held at and projectiles spawn from.
+/// </summary>
+public class WeaponHolder : MonoBehaviour {
+}
