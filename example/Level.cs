@@ -195,7 +195,9 @@ public static class Level
         camera.transform.SetParent(player.transform, false);
         camera.transform.localPosition = new Vector3(0f, 1f, -10f);
         camera.AddComponent<Camera>();
-        Host.Set(camera.AddComponent<CameraFollow>(), "_player", player.transform);
+        var follow = camera.AddComponent<CameraFollow>();
+        Host.Set(follow, "_player", player.transform);
+        Host.Set(follow, "speed", 3f);
         var vcam = new GameObject("CM vcam");
         vcam.AddComponent<CinemachineVirtualCamera>();
         vcam.AddComponent<CinemachineBasicMultiChannelPerlin>();
@@ -491,7 +493,7 @@ public static class Level
         Host.Set(two, "chargeDamage", 25f);
         foreach (string clip in new[] { "chargeUp", "chargeSound", "wallInpact", "shockInpact" }) Host.Set(two, clip, A.Clip(clip, 0.3f));
         var animator = go.GetComponent<Animator>();
-        animator.AddEvent("Shoot", "FireGrenade", null, 0.1f);
+        animator.AddEvent("Shoot", "FireGrenade");
         animator.AddEvent("Bash", "ShieldBash", null, 0.2f);
         animator.AddEvent("Bash2", "ShieldBash", null, 0.2f);
         animator.AddEvent("Slam", "CreateSmashWave", null, 0.6f);

@@ -285,7 +285,8 @@ namespace UnityEngine
             return Colliders(layerMask).Where(c => circle.Overlap(c.Shape, 0f, out _, out _)).ToArray();
         }
 
-        /// <summary>Sweeps an upright box of the given size; the angle is not used by the game.</summary>
+        /// <summary>Sweeps an upright box of the given size; the angle is not used by the game. A collider the
+        /// box overlaps where it starts is hit at distance 0, as Unity's casts do by default.</summary>
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             Vector2 d = direction.normalized;
@@ -294,7 +295,9 @@ namespace UnityEngine
             {
                 Vector2 e = c.Shape.Extents;
                 Shape grown = Shape.Box(c.Shape.c, new Vector2(e.x + size.x / 2, e.y + size.y / 2), 0);
-                if (grown.Contains(origin) || !grown.Ray(origin, d, out float t, out Vector2 n) || t > distance) continue;
+                float t = 0f;
+                Vector2 n = -d;
+                if (!grown.Contains(origin) && (!grown.Ray(origin, d, out t, out n) || t > distance)) continue;
                 if (best.collider == null || t < best.distance)
                     best = new RaycastHit2D { collider = c, distance = t, point = origin + d * t, normal = n };
             }
