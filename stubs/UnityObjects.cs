@@ -192,11 +192,8 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) =>
             Engine.StartCoroutine(this, (IEnumerator)Engine.Find(GetType(), methodName, 0).Invoke(this, null), methodName);
         public void StopCoroutine(string methodName) => Engine.StopCoroutines(c => c.owner == this && c.name == methodName);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(c => c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(c => c == routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(c => c.owner == this);
         public void Invoke(string methodName, float time) => Engine.Schedule(this, () => Engine.Call(this, methodName), time);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -232,8 +229,6 @@ namespace UnityEngine
         public Vector3 localScale { get => ls; set => ls = value; }
         public Transform parent { get => parentT; set => SetParent(value, true); }
         public Transform root => parentT == null ? this : parentT.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -260,11 +255,9 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p) => Divide(Quaternion.Inverse(rotation) * (p - position), lossyScale);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
             position += relativeTo == Space.World ? translation : rotation * translation;

@@ -26,7 +26,7 @@ namespace UnityEngine
 
     public class PhysicsMaterial2D : Object
     {
-        public float bounciness, friction = 0.4f;
+        public float bounciness;
     }
 
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
@@ -36,7 +36,7 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float angularVelocity, mass = 1f;
+        public float angularVelocity;
         public RigidbodyType2D bodyType;
         public RigidbodyConstraints2D constraints;
         public bool isKinematic
@@ -53,7 +53,7 @@ namespace UnityEngine
         public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force)
         {
             Vector2 f = transform.rotation * (Vector3)relativeForce;
-            velocity += mode == ForceMode2D.Impulse ? f / mass : f * Time.fixedDeltaTime / mass;
+            velocity += mode == ForceMode2D.Impulse ? f : f * Time.fixedDeltaTime;
         }
     }
 

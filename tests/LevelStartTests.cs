@@ -22,6 +22,9 @@ public class LevelStartTests
         Assert.Single(Object.FindObjectsOfType<AudioManager>());
         Assert.Single(Object.FindObjectsOfType<GameManager>());
         Assert.Single(Object.FindObjectsOfType<InputManagerCheck>());
+        Object.Instantiate(Level.A.InputManager);
+        Host.Step();
+        Assert.Single(Object.FindObjectsOfType<InputManagerCheck>());
         Assert.NotSame(player, GameManager.PlayerInstance);
         Assert.Same(Object.FindObjectOfType<PlayerBase>(), GameManager.PlayerInstance);
         Assert.Empty(Host.Errors);
