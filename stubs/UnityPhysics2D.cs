@@ -315,6 +315,8 @@ namespace UnityEngine
                     rb.transform.rotation = Transform.Normal(Quaternion.AngleAxis(rb.angularVelocity * dt, Vector3.forward) * rb.transform.rotation);
             }
             Collider2D[] all = Colliders(AllLayers).ToArray();
+            Shape[] shapes = all.Select(c => c.Shape).ToArray();
+            Rigidbody2D[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
             var now = new Dictionary<(int, int), (Collider2D, Collider2D)>();
             var entered = new List<(Collider2D, Collider2D, Vector2, Vector2)>();
             var stayed = new List<(Collider2D, Collider2D, Vector2, Vector2)>();
@@ -323,9 +325,9 @@ namespace UnityEngine
                 {
                     Collider2D a = all[i], b = all[j];
                     if (a.gameObject == b.gameObject || ignored.Contains((a.gameObject.layer, b.gameObject.layer))) continue;
-                    Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    Rigidbody2D ra = bodies[i], rb = bodies[j];
                     if (ra == null && rb == null || ra != null && ra == rb) continue;
-                    if (!a.Shape.Overlap(b.Shape, 1e-5f, out Vector2 n, out Vector2 p)) continue;
+                    if (!shapes[i].Overlap(shapes[j], 1e-5f, out Vector2 n, out Vector2 p)) continue;
                     var key = (Math.Min(a.id, b.id), Math.Max(a.id, b.id));
                     now[key] = (a, b);
                     (touching.ContainsKey(key) ? stayed : entered).Add((a, b, n, p));
