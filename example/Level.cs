@@ -73,6 +73,23 @@ public static class Level
         animator.AddEvent("Entry", "SwitchAnimation", 0, 4f);
     }
 
+    /// <summary>A scene object at (x, y).</summary>
+    public static GameObject Placed(string name, float x, float y)
+    {
+        var go = new GameObject(name);
+        go.transform.position = new Vector3(x, y, 0f);
+        return go;
+    }
+
+    /// <summary>A trigger box of the given size on go.</summary>
+    private static BoxCollider2D TriggerArea(GameObject go, float width, float height)
+    {
+        var area = go.AddComponent<BoxCollider2D>();
+        area.isTrigger = true;
+        area.size = new Vector2(width, height);
+        return area;
+    }
+
     public static GameObject Block(string name, float x, float y, float width, float height, float angle = 0f)
     {
         var go = new GameObject(name) { tag = "Ground", layer = Ground };
@@ -332,8 +349,7 @@ public static class Level
 
     public static T FlyEnemy<T>(float x, float y) where T : FlyEnemy
     {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.position = new Vector3(x, y, 0f);
+        var go = Placed(typeof(T).Name, x, y);
         var fly = FlyEnemyParts<T>(go, new[] { Vector3.zero, new Vector3(3f, 0f, 0f) });
         if (fly is TutorialEnemy) go.GetComponent<Animator>().AddEvent("Die", "Destroy", null, 0.5f);
         return fly;
@@ -341,11 +357,8 @@ public static class Level
 
     public static Turret Turret(float x, float y)
     {
-        var trigger = new GameObject("TurretTrigger");
-        trigger.transform.position = new Vector3(x, y, 0f);
-        var area = trigger.AddComponent<BoxCollider2D>();
-        area.isTrigger = true;
-        area.size = new Vector2(12f, 6f);
+        var trigger = Placed("TurretTrigger", x, y);
+        BoxCollider2D area = TriggerArea(trigger, 12f, 6f);
         GameObject go = Assets.Child(trigger, "Turret", 0f, 0f);
         go.tag = "Enemy";
         go.layer = LayerMask.NameToLayer("Enemy");
@@ -389,16 +402,13 @@ public static class Level
 
     public static SmallSmasherBehaviour Smasher(float x, float y, float toX, float toY)
     {
-        var go = new GameObject("SmallSmasher");
-        go.transform.position = new Vector3(x, y, 0f);
+        var go = Placed("SmallSmasher", x, y);
         go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 1f);
         go.AddComponent<Rigidbody2D>().isKinematic = true;
         go.AddComponent<AudioSource>();
         var smasher = go.AddComponent<SmallSmasherBehaviour>();
-        var rest = new GameObject("SmasherRest");
-        rest.transform.position = new Vector3(x, y, 0f);
-        var end = new GameObject("SmasherEnd");
-        end.transform.position = new Vector3(toX, toY, 0f);
+        var rest = Placed("SmasherRest", x, y);
+        var end = Placed("SmasherEnd", toX, toY);
         Host.Set(smasher, "targets", new[] { rest.transform, end.transform });
         Host.Set(smasher, "smashClip", A.Clip("Smash"));
         smasher.smashParticle = Assets.Child(go, "Dust1", -0.5f, -0.5f).AddComponent<ParticleSystem>();
@@ -408,16 +418,14 @@ public static class Level
 
     public static Hazards Hazard(float x, float y)
     {
-        var go = new GameObject("Spikes");
-        go.transform.position = new Vector3(x, y, 0f);
+        var go = Placed("Spikes", x, y);
         go.AddComponent<BoxCollider2D>().size = new Vector2(2f, 0.5f);
         return go.AddComponent<Hazards>();
     }
 
     public static HealthPickup HealthPickup(float x, float y)
     {
-        var go = new GameObject("HealthPickup");
-        go.transform.position = new Vector3(x, y, 0f);
+        var go = Placed("HealthPickup", x, y);
         go.AddComponent<AudioSource>();
         var pickup = go.AddComponent<HealthPickup>();
         go.GetComponent<BoxCollider2D>().isTrigger = true;
@@ -429,8 +437,7 @@ public static class Level
 
     public static Collectables Collectable(float x, float y, FloatVariable type)
     {
-        var go = new GameObject("Collectable");
-        go.transform.position = new Vector3(x, y, 0f);
+        var go = Placed("Collectable", x, y);
         go.AddComponent<SpriteRenderer>();
         go.AddComponent<AudioSource>();
         go.AddComponent<BoxCollider2D>().isTrigger = true;
@@ -444,11 +451,8 @@ public static class Level
     /// <summary>A tutorial box opened while the player stands in its trigger, closed when they leave.</summary>
     public static TutorialBox TutorialTrigger(float x, float y)
     {
-        var go = new GameObject("TutorialTrigger");
-        go.transform.position = new Vector3(x, y, 0f);
-        var area = go.AddComponent<BoxCollider2D>();
-        area.isTrigger = true;
-        area.size = new Vector2(2f, 2f);
+        var go = Placed("TutorialTrigger", x, y);
+        TriggerArea(go, 2f, 2f);
         var box = Assets.Child(go, "TutorialBox", 0f, 2f).AddComponent<TutorialBox>();
         var enter = go.AddComponent<TriggerEnterEvent>();
         enter.onTriggerEnter = new UnityEngine.Events.UnityEvent();
@@ -498,8 +502,7 @@ public static class Level
         animator.AddEvent("Bash2", "ShieldBash", null, 0.2f);
         animator.AddEvent("Slam", "CreateSmashWave", null, 0.6f);
 
-        var checker = new GameObject("Boss1Checker");
-        checker.transform.position = new Vector3(x, 5f, 0f);
+        var checker = Placed("Boss1Checker", x, 5f);
         for (int i = 0; i < 2; i++)
         {
             var blobber = Assets.Child(checker, "FlyBlobber" + i, i == 0 ? -6f : 6f, 0f).AddComponent<FlyBlobber>();
@@ -510,11 +513,8 @@ public static class Level
         var check = checker.AddComponent<Boss1Checker>();
         Host.Set(check, "Boss1", go);
 
-        var start = new GameObject("ActivateFight");
-        start.transform.position = new Vector3(x - 10f, 1.5f, 0f);
-        var area = start.AddComponent<BoxCollider2D>();
-        area.isTrigger = true;
-        area.size = new Vector2(2f, 3f);
+        var start = Placed("ActivateFight", x - 10f, 1.5f);
+        TriggerArea(start, 2f, 3f);
         var fight = start.AddComponent<ActivateFight>();
         Host.Set(fight, "check", check);
         Host.Set(fight, "boss", boss);

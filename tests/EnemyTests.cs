@@ -36,7 +36,7 @@ public class EnemyTests
         bullet.GetComponent<Bullet>().Damage = damage;
     }
 
-    private static bool Played(Component c, string clip) => c.GetComponents<AudioSource>().Any(s => s.played.Any(p => p.name == clip));
+    private static bool Played(Component c, string clip) => Scenes.Played(c).Any(p => p.name == clip);
 
     [Fact]
     public void SmallEnemyPatrolsTurnsAtWallAndLedgeAndShootsThePlayerInItsViewCone()

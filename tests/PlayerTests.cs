@@ -8,8 +8,6 @@ public class PlayerTests
 {
     private static PlayerAudioLibrary Lib => Level.A.PlayerSounds;
 
-    private static AudioClip[] Sounds(Component c) => c.GetComponents<AudioSource>().SelectMany(a => a.played).ToArray();
-
     private static void Near(Vector3 expected, Vector3 actual) =>
         Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{actual} is not {expected}");
 
@@ -53,7 +51,7 @@ public class PlayerTests
         // one jump peaks at 2.8
         Assert.True(Steps(80, () => p.transform.position.y).Max() > 3f);
         Assert.Equal(new[] { "Jumping", "DoubleJumping" }, p.MyAnimator.fired);
-        Assert.Single(Sounds(p), Lib.Landing);
+        Assert.Single(Scenes.Played(p), Lib.Landing);
 
         float x = p.transform.position.x;
         p.ApplyKnockback(new Vector3(10f, 0f, 0f));
@@ -175,8 +173,8 @@ public class PlayerTests
         // 2.1 without the ball's 5 u/s
         Assert.True(p.transform.position.x > 2.15f);
         Assert.Equal(50f, Level.A.Shield.Value);
-        Assert.Contains(Lib.TransformToBall, Sounds(p));
-        Assert.Contains(Lib.TransformToWalk, Sounds(p));
+        Assert.Contains(Lib.TransformToBall, Scenes.Played(p));
+        Assert.Contains(Lib.TransformToWalk, Scenes.Played(p));
         Assert.Empty(Host.Errors);
     }
 
@@ -191,7 +189,7 @@ public class PlayerTests
         Host.Step();
         Assert.True(PlayerBase.IsBall);
         Assert.Equal(Color.magenta, p.GetComponent<SpriteRenderer>().color);
-        Assert.Contains(Lib.TransformError, Sounds(p));
+        Assert.Contains(Lib.TransformError, Scenes.Played(p));
         Assert.Equal(0f, Level.A.Shield.Value);
         Assert.Empty(Host.Errors);
     }
@@ -220,11 +218,11 @@ public class PlayerTests
         // launch speed 15, toward the mouse
         Near(new Vector3(15f, 0f, 0f), p.MyRigidBody.velocity);
         Assert.Same(Level.A.BallMaterials[2], p.MyBallCollider.sharedMaterial);
-        Assert.Contains(Lib.LaunchSound, Sounds(p));
+        Assert.Contains(Lib.LaunchSound, Scenes.Played(p));
 
         Host.Run(0.4f);
         Assert.Same(Level.A.BallMaterials[1], p.MyBallCollider.sharedMaterial);
-        Assert.Contains(Lib.BounceSound, Sounds(p));
+        Assert.Contains(Lib.BounceSound, Scenes.Played(p));
         Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), s => s.name == "Impact(Clone)");
         Assert.Empty(Host.Errors);
     }
@@ -249,7 +247,7 @@ public class PlayerTests
         Assert.True(charge.casting);
         Assert.False(charge.canChangeForm);
         Assert.True(ui.GetComponent<Image>().enabled);
-        Assert.Contains(Lib.ChargejumpSound, Sounds(p));
+        Assert.Contains(Lib.ChargejumpSound, Scenes.Played(p));
         Scenes.Press("Transform");
         Assert.True(PlayerBase.IsBall);
         charge.CancelAbility();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,9 @@ public static class Scenes
         Host.LoadScene(7);
         return GameManager.PlayerInstance;
     }
+
+    /// <summary>Every clip the AudioSources on c's object played, in order of source.</summary>
+    public static AudioClip[] Played(Component c) => c.GetComponents<AudioSource>().SelectMany(s => s.played).ToArray();
 
     /// <summary>Holds a Rewired action for some frames, then lets it go for one.</summary>
     public static void Press(string action, int frames = 1)

@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 public class WorldTests
 {
     private static string[] Played(Component c) =>
-        c.GetComponents<AudioSource>().SelectMany(s => s.played).Select(clip => clip.name).ToArray();
+        Scenes.Played(c).Select(clip => clip.name).ToArray();
 
     private static void RunUntil(Func<bool> done, float seconds)
     {
