@@ -397,6 +397,7 @@ public static class Level
         var platform = go.AddComponent<MovingPlatform>();
         platform.Waypoints = waypoints;
         platform.MovingSpeed = 2f;
+        platform.VerticalRayCount = 5;
         return platform;
     }
 

@@ -12,11 +12,11 @@ public class AbilityController : MonoBehaviour {
     }
 
     /// <summary>
-    /// 1 is the charge jump; other values do nothing.
+    /// 1 unlocks the charge jump, and it stays unlocked however often it is called; other values do nothing.
     /// </summary>
     public void ToggleAbility(int ability) {
         if (ability == 1) {
-            PlayerPrefs.SetInt("chargeJump", PlayerPrefs.GetInt("chargeJump", 0) == 0 ? 1 : 0);
+            PlayerPrefs.SetInt("chargeJump", 1);
         }
     }
 

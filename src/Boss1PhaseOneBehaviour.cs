@@ -156,9 +156,9 @@ public class Boss1PhaseOneBehaviour : MonoBehaviour {
     /// If bash time is met, the bash attack will happen.
     /// </summary>
     void CheckIfInBashRadius() {
-        // Bash box with scale 1 spans boss.x - 3.7 to boss.x - 0.35, within ±1.25 in y.
-        if (player.transform.position.x < transform.position.x + -1.2f * transform.localScale.x + 0.85f
-            && player.transform.position.x > transform.position.x + -1.2f * transform.localScale.x - 2.5f
+        // Bash box spans 0.35 to 3.7 in front of the boss whichever way it faces, within ±1.25 in y.
+        if ((player.transform.position.x - transform.position.x) * transform.localScale.x < -1.2f + 0.85f
+            && (player.transform.position.x - transform.position.x) * transform.localScale.x > -1.2f - 2.5f
             && player.transform.position.y < transform.position.y + 1.25f && player.transform.position.y > transform.position.y - 1.25f) {
             bashTimer += Time.deltaTime;
             playerInBashRadius = true;
@@ -182,8 +182,8 @@ public class Boss1PhaseOneBehaviour : MonoBehaviour {
         Destroy(Instantiate(shieldParticle, new Vector3(smash.transform.position.x, smash.transform.position.y - 0.5f), smash.transform.rotation), 2f);
         // Same box rechecked on the animation frame, so a player who left after the trigger is not
         // hit.
-        if (player.transform.position.x < transform.position.x + -1.2f * transform.localScale.x + 0.85f
-            && player.transform.position.x > transform.position.x + -1.2f * transform.localScale.x - 2.5f
+        if ((player.transform.position.x - transform.position.x) * transform.localScale.x < -1.2f + 0.85f
+            && (player.transform.position.x - transform.position.x) * transform.localScale.x > -1.2f - 2.5f
             && player.transform.position.y < transform.position.y + 1.25f && player.transform.position.y > transform.position.y - 1.25f) {
             boss.multiChannelAudioSource.PlayOneShotAtSequence(_shieldHit);
             // Knockback moves the player at most speed * 3 units toward a point 4 ahead and 2 up

@@ -228,10 +228,10 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
     private float bashTimer;
 
     void CheckIfInBashRadius() {
-        // Shorter box than phase one. With scale 1 it spans boss.x - 2.7 to boss.x - 0.35, within
-        // ±1.25 in y. More than 0.9 s inside triggers Bash2.
-        if (player.transform.position.x < transform.position.x + -1.2f * transform.localScale.x + 0.85f
-            && player.transform.position.x > transform.position.x + -1.2f * transform.localScale.x - 1.5f
+        // Shorter box than phase one: 0.35 to 2.7 in front of the boss whichever way it faces,
+        // within ±1.25 in y. More than 0.9 s inside triggers Bash2.
+        if ((player.transform.position.x - transform.position.x) * transform.localScale.x < -1.2f + 0.85f
+            && (player.transform.position.x - transform.position.x) * transform.localScale.x > -1.2f - 1.5f
             && player.transform.position.y < transform.position.y + 1.25f && player.transform.position.y > transform.position.y - 1.25f) {
             bashTimer += Time.deltaTime;
             playerInBashRadius = true;

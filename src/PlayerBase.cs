@@ -237,7 +237,7 @@ public class PlayerBase : MonoBehaviour, IDamageble
 
     /// <summary>
     /// Damage comes off the shield first. If the shield has 5 and 8 damage arrives, the shield
-    /// drops to 0 and health loses 3. Health is capped at maxHealth only before a heal is applied.
+    /// drops to 0 and health loses 3. Health is capped at maxHealth after the change is applied.
     /// </summary>
     public void ApplyHealthChange(float change)
     {
@@ -250,11 +250,6 @@ public class PlayerBase : MonoBehaviour, IDamageble
         if (Mathf.Approximately(change, 0f))
         {
             return;
-        }
-
-        if (health.Value > maxHealth.Value)
-        {
-            health.SetValue(maxHealth);
         }
 
         if (change < 0f)
@@ -306,6 +301,11 @@ public class PlayerBase : MonoBehaviour, IDamageble
         {
             StartCoroutine(Flash(Color.green));
             health.ApplyChange(change);
+        }
+
+        if (health.Value > maxHealth.Value)
+        {
+            health.SetValue(maxHealth);
         }
 
         if (health.Value <= 0f)

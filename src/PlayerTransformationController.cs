@@ -58,9 +58,8 @@ public class PlayerTransformationController : MonoBehaviour {
                     return;
                 }
 
-                // The space check runs only when leaving ball form, because the order of && skips
-                // it in standing form. That also means the cancel and shield side effects inside
-                // CheckIfEnoughSpace happen only on the way back to standing.
+                // The space check runs in both forms but refuses only when leaving ball form; its
+                // cancel and shield side effects come with every accepted change.
                 if (!CheckIfEnoughSpace() &&
                     PlayerBase.IsBall) //return if not enough space for character and isball=true for player
                 {
@@ -172,7 +171,7 @@ public class PlayerTransformationController : MonoBehaviour {
 
     /// <summary>
     /// Casts rays 1 unit up, down, right and left from points offset 0.15 units, and sets the space
-    /// flags. Returns false only when both the up and down directions are blocked.
+    /// flags. Returns false only in ball form when both the up and down directions are blocked.
     /// </summary>
     bool CheckIfEnoughSpace() {
         RaycastHit2D[] hitsUpRight = Physics2D.RaycastAll(transform.position + new Vector3(0.15f, 0),
@@ -310,7 +309,7 @@ public class PlayerTransformationController : MonoBehaviour {
 
         // Blocked means at least one ray is blocked on the up side and at least one on the down
         // side, so there is no vertical room to grow into.
-        if ((!spaceAboveLeft || !spaceAboveRight) && (!spaceBelowLeft || !spaceBelowRight)) {
+        if (PlayerBase.IsBall && (!spaceAboveLeft || !spaceAboveRight) && (!spaceBelowLeft || !spaceBelowRight)) {
             StartCoroutine(_player.Flash(Color.magenta));
             return false;
         }

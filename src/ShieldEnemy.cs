@@ -334,12 +334,12 @@ public class ShieldEnemy : WalkingController , IDamageble
     public void GetDamaged(Transform damageSource, float damage, bool shouldStun = false, bool shouldKnockBack = false, Vector3 knockbackVector = default)
     {
         // A blockable source inside the shield box in front of the body is absorbed: only a sound
-        // plays and no health is lost. The box spans from -0.35 to +0.55 around the point 0.7
-        // units ahead, and ±1.25 vertically.
+        // plays and no health is lost. The box spans 0.15 to 1.05 units ahead whichever way the
+        // body faces, and ±1.25 vertically.
         if (damageSource.GetComponent<IBlockable>() != null  &&
 
-        damageSource.transform.position.x > transform.position.x + transform.localScale.x * -0.7f - 0.35f &&
-        damageSource.transform.position.x < transform.position.x + transform.localScale.x * -0.7f + 0.55f &&
+        (damageSource.transform.position.x - transform.position.x) * transform.localScale.x > -0.7f - 0.35f &&
+        (damageSource.transform.position.x - transform.position.x) * transform.localScale.x < -0.7f + 0.55f &&
         damageSource.transform.position.y < transform.position.y + 1.25f &&
         damageSource.transform.position.y > transform.position.y - 1.25f)
         {

@@ -144,6 +144,11 @@ public class EnemyTests
         Fire(enemy.transform.position + new Vector3(3f, 0f), enemy.transform.position, 20f);
         Host.Run(0.3f);
         Assert.Equal(80f, enemy.GetHealth());
+        // facing right the shield covers the same span in front: this bullet touches 0.21 ahead
+        enemy.transform.localScale = new Vector3(-1f, 1f, 1f);
+        Fire(enemy.transform.position + new Vector3(2.85f, 0f), enemy.transform.position, 20f);
+        Host.Run(0.3f);
+        Assert.Equal(80f, enemy.GetHealth());
         Assert.Empty(Object.FindObjectsOfType<Bullet>());
         Assert.Empty(Host.Errors);
     }

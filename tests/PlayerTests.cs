@@ -181,10 +181,13 @@ public class PlayerTests
     [Fact]
     public void ChangeFormIsRefusedWithNoRoomToStand()
     {
-        PlayerBase p = Scenes.LoadSmall(b => Level.Block("Ceiling", 5f, 1.2f, 2f, 0.5f));
+        PlayerBase p = Scenes.LoadSmall(b => { Level.Block("Ceiling", 5f, 1.2f, 2f, 0.5f); Level.Block("Shelf", -5f, 2f, 2f, 0.5f); }, -5f);
         Host.Step();
-        // ceiling over x 4..6: only the upward probe at x + 0.15 meets it
+        // under a shelf 1.75 above the floor turning into a ball is never refused
         ToBall(p, 3.95f);
+        Assert.NotEqual(Color.magenta, p.GetComponent<SpriteRenderer>().color);
+        Assert.Equal(0f, Level.A.Shield.Value);
+        // ceiling over x 4..6: only the upward probe at x + 0.15 meets it
         Host.Action("Transform", 1f);
         Host.Step();
         Assert.True(PlayerBase.IsBall);
@@ -242,6 +245,8 @@ public class PlayerTests
         Assert.False(charge.casting);
         Assert.False(ui.GetComponent<Image>().enabled);
 
+        p.AbilityController.ToggleAbility(1);
+        // a second unlock (another boss death) keeps it unlocked
         p.AbilityController.ToggleAbility(1);
         Host.Run(0.2f);
         Assert.True(charge.casting);

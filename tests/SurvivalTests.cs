@@ -94,6 +94,9 @@ public class SurvivalTests
         Assert.Equal(Color.white, sprite.color);
         Assert.True(pickup == null);
         Assert.Equal(70f, Health.Value);
+        // a heal past the maximum stops at it
+        player.ApplyHealthChange(40f);
+        Assert.Equal(100f, Health.Value);
         Assert.Empty(Host.Errors);
     }
 
@@ -135,6 +138,11 @@ public class SurvivalTests
         // a 31 px cursor (1.6% of 1920) centred on the mouse, GUI y counted from the top
         Assert.Contains(GUI.drawn, d => d.texture == Level.A.CursorTexture && d.rect.Equals(new Rect(385f, 765f, 31f, 31f)));
         InputControl input = Object.FindObjectOfType<InputControl>();
+        Assert.Equal(InputControl.eInputState.Controler, input.GetInputState());
+        Host.Key(KeyCode.Joystick1Button0, false);
+        Host.Step();
+        Host.Key(KeyCode.Joystick1Button0, true);
+        Host.Step();
         Assert.Equal(InputControl.eInputState.Controler, input.GetInputState());
         Host.Key(KeyCode.Joystick1Button0, false);
         Host.MousePosition = new Vector3(500f, 300f, 0f);

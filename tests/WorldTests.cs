@@ -50,6 +50,12 @@ public class WorldTests
         Assert.Contains("BossBash", Played(boss));
         Assert.Contains("BossThrow", Played(boss));
         Assert.NotEmpty(Object.FindObjectsOfType<Boss1Grenade>());
+        // facing right the bash box covers the same span in front
+        player.transform.position = new Vector3(boss.transform.position.x + 2.6f, player.transform.position.y);
+        animator.fired.Clear();
+        RunUntil(() => animator.fired.Contains("Bash"), 2.3f);
+        Assert.Equal(-1f, boss.transform.localScale.x);
+        Assert.Contains("Bash", animator.fired);
 
         boss.GetDamaged(Behind(boss), 1000f);
         Host.Step();
@@ -101,6 +107,11 @@ public class WorldTests
         Assert.True(waves);
         Assert.Contains("ChargeUp", animator.fired);
         Assert.Contains("wallInpact", Played(boss));
+        // facing right the phase two bash box covers the same span in front: the hero held 2.5 ahead
+        Transform hero = GameManager.PlayerInstance.transform;
+        RunUntil(() => { hero.position = new Vector3(boss.transform.position.x + 2.5f, 0.8f); return animator.fired.Contains("Bash2"); }, 4f);
+        Assert.Equal(-1f, boss.transform.localScale.x);
+        Assert.Contains("Bash2", animator.fired);
         Assert.Empty(Host.Errors);
     }
 
@@ -178,6 +189,17 @@ public class WorldTests
         Assert.Equal(-4f, platform.transform.position.x, 3);
         Assert.Equal(offset, player.transform.position.x - platform.transform.position.x, 3);
         Assert.Equal(3.05f, player.transform.position.y, 2);
+        Assert.Empty(Host.Errors);
+
+        // a hero standing on the middle of a rising platform is carried up with it
+        player = Scenes.LoadSmall(p =>
+        {
+            platform = Level.MovingPlatform(-6f, 2f, new[] { Vector3.zero, new Vector3(0f, 2.5f, 0f) });
+            p.transform.position = new Vector3(-6f, 3.05f, 0f);
+        });
+        Host.Run(1f);
+        Assert.Equal(4f, platform.transform.position.y, 3);
+        Assert.Equal(5.05f, player.transform.position.y, 2);
         Assert.Empty(Host.Errors);
     }
 
