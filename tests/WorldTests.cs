@@ -87,7 +87,7 @@ public class WorldTests
     [Fact]
     public void BossTurnsToPhaseTwoAtSeventyPercentThenSendsGroundWavesAndCharges()
     {
-        Boss1 boss = Arena(out _);
+        Boss1 boss = Arena(out PlayerBase player);
         Animator animator = boss.GetComponent<Animator>();
         Host.Action("Horizontal", 1f);
         Host.Run(0.4f);
@@ -108,8 +108,7 @@ public class WorldTests
         Assert.Contains("ChargeUp", animator.fired);
         Assert.Contains("wallInpact", Played(boss));
         // facing right the phase two bash box covers the same span in front: the hero held 2.5 ahead
-        Transform hero = GameManager.PlayerInstance.transform;
-        RunUntil(() => { hero.position = new Vector3(boss.transform.position.x + 2.5f, 0.8f); return animator.fired.Contains("Bash2"); }, 4f);
+        RunUntil(() => { player.transform.position = new Vector3(boss.transform.position.x + 2.5f, 0.8f); return animator.fired.Contains("Bash2"); }, 4f);
         Assert.Equal(-1f, boss.transform.localScale.x);
         Assert.Contains("Bash2", animator.fired);
         Assert.Empty(Host.Errors);
