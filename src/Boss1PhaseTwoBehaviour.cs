@@ -105,7 +105,7 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
             // Clearing tooClose lets the next frame latch the position again if the player is
             // still near.
             if (tooClose == true && isSmashing == false && charging == false && Alive) {
-                StartCoroutine(Smashing());
+                StartCoroutine("Smashing");
                 tooClose = false;
             }
             yield return null;
@@ -203,7 +203,7 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
         StartCharge = false;
         speed = 2f * speed;
         if (Alive) {
-            StartCoroutine(Charge());
+            StartCoroutine("Charge");
         }
     }
 

@@ -102,7 +102,7 @@ using UnityEngine;
             if (right) {
                 hits = Physics2D.RaycastAll(transform.position + new Vector3(0.15f, 0), Vector2.right, 2f);
             } else {
-                hits = Physics2D.RaycastAll(transform.position + new Vector3(0.15f, 0), Vector2.left, 2f);
+                hits = Physics2D.RaycastAll(transform.position + new Vector3(-0.15f, 0), Vector2.left, 2f);
             }
             foreach (var hit in hits) {
                 if (hit.transform.CompareTag("Ground")) {

@@ -111,6 +111,13 @@ public class WorldTests
         RunUntil(() => { player.transform.position = new Vector3(boss.transform.position.x + 2.5f, 0.8f); return animator.fired.Contains("Bash2"); }, 4f);
         Assert.Equal(-1f, boss.transform.localScale.x);
         Assert.Contains("Bash2", animator.fired);
+        // killed mid-dash, the charge stops where it is
+        RunUntil(() => Host.Get<bool>(boss.phaseTwo, "charg"), 6f);
+        boss.GetDamaged(behind, 1000f);
+        Host.Step();
+        float x = boss.transform.position.x;
+        Host.Run(0.2f);
+        Assert.Equal(x, boss.transform.position.x);
         Assert.Empty(Host.Errors);
     }
 
