@@ -55,7 +55,7 @@ public class Bullet : MonoBehaviour, IBlockable {
     /// </summary>
     private void DestroySelfAndKeepTrail() {
         if (trail != null) {
-            Destroy(trail, trail.main.duration);
+            Destroy(trail.gameObject, trail.main.duration);
             trail.transform.parent = null;
         }
 

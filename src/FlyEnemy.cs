@@ -97,6 +97,8 @@ public class FlyEnemy : MonoBehaviour , IDamageble
         {
             returning = false;
             looping = true;
+            startTime = Time.time;
+            journeyLength = Vector3.Distance(transform.position, _nextTarget);
         }
     }
 
@@ -123,8 +125,8 @@ public class FlyEnemy : MonoBehaviour , IDamageble
         {
             return;
         }
-        var check = CheckBetween;
         CheckIfPlayerIsInSightRange();
+        var check = CheckBetween;
         if (looping && PlayerIsInSightRange)
         {
             // While patrolling, the anchor moves to where the player was first seen, so the enemy
@@ -223,7 +225,7 @@ public class FlyEnemy : MonoBehaviour , IDamageble
         {
             // This can be reached twice in one frame; the charging flag is set only inside the
             // coroutine, so repeated calls start more Charge coroutines.
-            StartCoroutine(Charge());
+            StartCoroutine("Charge");
         }
     }
     IEnumerator Charge()
@@ -480,8 +482,6 @@ public class FlyEnemy : MonoBehaviour , IDamageble
     {
         dropping = true;
         health = 0;
-        // StopCoroutine with a name only stops coroutines started by name, and Charge is started
-        // with an IEnumerator.
         StopCoroutine("Charge");
         multiChannelAudioSource.PlayOneShotAtSequence(enemyDeadAudioClip);
         StartCoroutine(Colorless());

@@ -196,6 +196,11 @@ public class EnemyTests
         Host.Run(1.1f);
         Assert.True(fly == null);
         Assert.Null(Crosshair());
+
+        // a player coming into range behind a wall is not seen, so the patrol goes on
+        Scenes.LoadSmall(p => { fly = Level.FlyEnemy<FlyEnemy>(0f, 3f); Level.Block("Wall", 5f, 2f, 1f, 4f); }, 7f);
+        Host.Run(2f);
+        Assert.InRange(fly.transform.position.x, -0.15f, 0.15f);
         Assert.Empty(Host.Errors);
     }
 

@@ -105,7 +105,9 @@ public class PlayerTests
         SmallEnemy enemy = null;
         Scenes.LoadSmall(b => { enemy = Level.SmallEnemy(-10f, 0.5f); Level.Block("Wall", 10f, 2f, 1f, 4f); });
         Host.Step();
+        Assets.Child(Level.A.PlayerBullet, "Trail", 0f, 0f).AddComponent<ParticleSystem>();
         Bullet up = Fire(0f, 3f, 90f), atEnemy = Fire(-6f, 0.5f, 180f), atWall = Fire(6f, 1.5f, 0f);
+        GameObject trail = atWall.GetComponentInChildren<ParticleSystem>().gameObject;
         Host.Step();
         // 20 u/s for one frame
         Near(new Vector3(0f, 3.4f, 0f), up.transform.position);
@@ -119,6 +121,8 @@ public class PlayerTests
         // its time is 2 s, then it goes 0.1 s later
         Host.Run(0.3f);
         Assert.False(up);
+        // the detached trail goes after its 1 s duration
+        Assert.False(trail);
         Assert.Empty(Host.Errors);
     }
 
