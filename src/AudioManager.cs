@@ -70,9 +70,9 @@ public class AudioManager : MonoBehaviour
             transform = { position = position }
         };
 
-        go.AddComponent<AudioSource>();
+        var audioSource = go.AddComponent<AudioSource>();
 
-        var audioSource = sound;
+        audioSource.outputAudioMixerGroup = mainAudiomixer.FindMatchingGroups("Sound")[0];
         audioSource.clip = clip;
 
         audioSource.Play();
@@ -92,6 +92,7 @@ public class AudioManager : MonoBehaviour
     {
         //Find the referansce of the audiosources we need.
         PlayerAudioController player = FindObjectOfType<PlayerAudioController>();
+        if (player == null) return;
         playerAudio = player.audioSource;
         playerAudio.outputAudioMixerGroup = mainAudiomixer.FindMatchingGroups("Sound")[0];
     }

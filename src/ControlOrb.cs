@@ -59,7 +59,7 @@ public class ControlOrb : MonoBehaviour
         _transController.enabled = false;
         _particleHolder.enabled = false;
 
-        StartCoroutine(Act());
+        StartCoroutine("Act");
     }
 
     private IEnumerator Act()
@@ -99,8 +99,6 @@ public class ControlOrb : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        // These stop only coroutines started by name; the ones here were started from IEnumerator
-        // values.
         StopCoroutine("Act");
         StopCoroutine("Jump");
 
@@ -148,7 +146,7 @@ public class ControlOrb : MonoBehaviour
                 ChangeBall();
                 break;
             case 2:
-                StartCoroutine(Jump());
+                StartCoroutine("Jump");
                 break;
             default:
                 _moving = true;
@@ -182,7 +180,7 @@ public class ControlOrb : MonoBehaviour
 
         _animator.SetTrigger("Jumping");
 
-        _player.Grounded = true;
+        _player.Grounded = false;
         _animator.SetBool("Grounded", _player.Grounded);
 
         float time = 0;
@@ -207,6 +205,7 @@ public class ControlOrb : MonoBehaviour
             yield return null;
         }
 
+        _player.Grounded = true;
         _animator.SetBool("Grounded", _player.Grounded);
 
         yield return null;
@@ -232,7 +231,7 @@ public class ControlOrb : MonoBehaviour
         // The flag is static, so every script reading PlayerBase.IsBall sees the toggle.
         PlayerBase.IsBall = !PlayerBase.IsBall;
         _player.MyAnimator.SetBool("Running", false);
-        _player.transform.rotation = Quaternion.Euler(transform.rotation.x, transform.rotation.y, 0);
+        _player.transform.rotation = Quaternion.Euler(0, 0, 0);
         _animator.SetBool("isBall", PlayerBase.IsBall);
         _player.MyBoxCollider.enabled = !PlayerBase.IsBall;
         _player.MyBallCollider.enabled = PlayerBase.IsBall;

@@ -216,7 +216,15 @@ public class SurvivalTests
         Assert.Equal(new[] { -5f, -20f, -20f }, new[] { music, master, sound });
         AudioClip clip = Level.A.Clip("Boom");
         AudioManager.Instance.PlayAtPoint(clip, new Vector3(3f, 1f, 0f));
-        Assert.Equal(clip, Host.Get<AudioSource>(AudioManager.Instance, "sound").played.Last());
+        AudioSource point = Object.FindObjectsOfType<AudioSource>().Single(s => s.gameObject.name == "Point");
+        Assert.Equal(new[] { clip }, point.played);
+        Near(new Vector3(3f, 1f, 0f), point.transform.position);
+        Assert.Equal("Sound", point.outputAudioMixerGroup.name);
+        Assert.Empty(Host.Get<AudioSource>(AudioManager.Instance, "sound").played);
+        Host.Step();
+        // a scene with no player in it, as a menu may be, loads cleanly
+        Host.RegisterScene(8, () => new GameObject("Menu"));
+        Host.LoadScene(8);
         Host.Step();
         Assert.Empty(Host.Errors);
     }
