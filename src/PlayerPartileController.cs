@@ -34,8 +34,9 @@ public class PlayerPartileController : MonoBehaviour
 
     public void PlayImpactEffect(Vector3 position, Vector3 normal)
     {
-        // Vector3.Angle is unsigned, so normals pointing left and right give the same rotation.
-        GameObject slash = Instantiate(Impact.gameObject, position, Quaternion.Euler(0, 0, Vector3.Angle(Vector3.up, normal)));
+        // Vector3.Angle is unsigned, so its sign is taken from the normal: a normal pointing right
+        // turns the burst clockwise, one pointing left counter-clockwise.
+        GameObject slash = Instantiate(Impact.gameObject, position, Quaternion.Euler(0, 0, -Mathf.Sign(normal.x) * Vector3.Angle(Vector3.up, normal)));
         // Each impact instance is destroyed after the particle system's duration.
         Destroy(slash, Impact.main.duration);
     }

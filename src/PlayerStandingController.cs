@@ -184,7 +184,7 @@ public class PlayerStandingController : RaycastController {
             rayOrigin += Vector2.up * (HorizontalRaySpacing * i);
             RaycastHit2D hit = Physics2D.Raycast(rayOrigin, Vector2.right * directionX, rayLength, playerBase.CollisionMask);
 
-            Debug.DrawRay(rayOrigin, Vector2.left * directionX * rayLength, Color.red);
+            Debug.DrawRay(rayOrigin, Vector2.right * directionX * rayLength, Color.red);
 
             if (hit) {
                 // A ray that starts inside a collider reports distance 0. That hit is skipped so

@@ -146,17 +146,17 @@ public class PlayerTransformationController : MonoBehaviour {
 
                     //side space
                     if (!spaceRight) {
-                        if (_player.MyRigidBody.velocity.x > 0) {
+                        if (_player.PlayerStandingController.velocity.x > 0) {
                             transform.Translate(Vector3.left * 0.4f);
                             _player.PlayerStandingController.velocity =
-                                new Vector2(0, _player.MyRigidBody.velocity.y);
+                                new Vector2(0, _player.PlayerStandingController.velocity.y);
                         }
                     }
                     else {
-                        if (spaceLeft == false && _player.MyRigidBody.velocity.x < 0) {
+                        if (spaceLeft == false && _player.PlayerStandingController.velocity.x < 0) {
                             transform.Translate(Vector3.right * 0.4f);
                             _player.PlayerStandingController.velocity =
-                                new Vector2(0, _player.MyRigidBody.velocity.y);
+                                new Vector2(0, _player.PlayerStandingController.velocity.y);
                         }
                     }
                 }
@@ -177,11 +177,11 @@ public class PlayerTransformationController : MonoBehaviour {
         RaycastHit2D[] hitsUpRight = Physics2D.RaycastAll(transform.position + new Vector3(0.15f, 0),
             Vector2.up, 1f);
         if (hitsUpRight.Length != 0) {
-            // Each flag ends up reflecting only the last hit in the array, not whether any hit was
-            // tagged "Ground".
+            // Each flag is cleared by the first hit tagged "Ground", whatever else the ray meets.
             foreach (var hit in hitsUpRight) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceAboveRight = false;
+                    break;
                 }
                 else {
                     spaceAboveRight = true;
@@ -198,6 +198,7 @@ public class PlayerTransformationController : MonoBehaviour {
             foreach (var hit in hitsUpLeft) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceAboveLeft = false;
+                    break;
                 }
                 else {
                     spaceAboveLeft = true;
@@ -214,6 +215,7 @@ public class PlayerTransformationController : MonoBehaviour {
             foreach (var hit in hitsDownRight) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceBelowRight = false;
+                    break;
                 }
                 else {
                     spaceBelowRight = true;
@@ -230,6 +232,7 @@ public class PlayerTransformationController : MonoBehaviour {
             foreach (var hit in hitsDownLeft) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceBelowLeft = false;
+                    break;
                 }
                 else {
                     spaceBelowLeft = true;
@@ -240,15 +243,15 @@ public class PlayerTransformationController : MonoBehaviour {
             spaceBelowLeft = true;
         }
 
-        // Right and left each use two rays, at +0.15 and -0.15 in height. The second ray
-        // overwrites the first ray's result, so only the lower ray decides spaceRight and
-        // spaceLeft.
+        // Right and left each use two rays, at +0.15 and -0.15 in height; a side is open only
+        // when both rays are.
         RaycastHit2D[] hitsRight = Physics2D.RaycastAll(transform.position + new Vector3(0, 0.15f, 0),
             Vector2.right, 1f);
         if (hitsRight.Length != 0) {
             foreach (var hit in hitsRight) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceRight = false;
+                    break;
                 }
                 else {
                     spaceRight = true;
@@ -259,12 +262,14 @@ public class PlayerTransformationController : MonoBehaviour {
             spaceRight = true;
         }
 
+        bool spaceRightUpper = spaceRight;
         RaycastHit2D[] hitsRight2 = Physics2D.RaycastAll(transform.position + new Vector3(0, -0.15f, 0),
             Vector2.right, 1f);
         if (hitsRight2.Length != 0) {
             foreach (var hit in hitsRight2) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceRight = false;
+                    break;
                 }
                 else {
                     spaceRight = true;
@@ -274,6 +279,7 @@ public class PlayerTransformationController : MonoBehaviour {
         else {
             spaceRight = true;
         }
+        spaceRight &= spaceRightUpper;
 
         RaycastHit2D[] hitsLeft = Physics2D.RaycastAll(transform.position + new Vector3(0, 0.15f, 0),
             Vector2.left, 1f);
@@ -281,6 +287,7 @@ public class PlayerTransformationController : MonoBehaviour {
             foreach (var hit in hitsLeft) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceLeft = false;
+                    break;
                 }
                 else {
                     spaceLeft = true;
@@ -291,12 +298,14 @@ public class PlayerTransformationController : MonoBehaviour {
             spaceLeft = true;
         }
 
+        bool spaceLeftUpper = spaceLeft;
         RaycastHit2D[] hitsLeft2 = Physics2D.RaycastAll(transform.position + new Vector3(0, -0.15f, 0),
             Vector2.left, 1f);
         if (hitsLeft2.Length != 0) {
             foreach (var hit in hitsLeft2) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceLeft = false;
+                    break;
                 }
                 else {
                     spaceLeft = true;
@@ -306,6 +315,7 @@ public class PlayerTransformationController : MonoBehaviour {
         else {
             spaceLeft = true;
         }
+        spaceLeft &= spaceLeftUpper;
 
         // Blocked means at least one ray is blocked on the up side and at least one on the down
         // side, so there is no vertical room to grow into.

@@ -150,7 +150,7 @@ public class PlayerTests
     [Fact]
     public void ChangeFormSwapsBodyVelocityShieldAndSounds()
     {
-        PlayerBase p = Scenes.LoadSmall();
+        PlayerBase p = Scenes.LoadSmall(b => Level.Block("Wall", 8f, 2f, 1f, 4f));
         Host.Run(0.2f);
         Host.Action("Horizontal", 1f);
         Host.Run(0.3f);
@@ -175,6 +175,13 @@ public class PlayerTests
         Assert.Equal(50f, Level.A.Shield.Value);
         Assert.Contains(Lib.TransformToBall, Scenes.Played(p));
         Assert.Contains(Lib.TransformToWalk, Scenes.Played(p));
+
+        // rolling into the wall's face at 7.5: pushed 0.4 back out and its speed dropped, not left at 7.1
+        ToBall(p, 7f);
+        p.MyRigidBody.velocity = new Vector2(5f, 0f);
+        Scenes.Press("Transform");
+        Host.Run(0.2f);
+        Assert.True(p.transform.position.x < 6.8f, $"{p.transform.position.x}");
         Assert.Empty(Host.Errors);
     }
 
