@@ -105,7 +105,9 @@ public class PlayerTests
         SmallEnemy enemy = null;
         Scenes.LoadSmall(b => { enemy = Level.SmallEnemy(-10f, 0.5f); Level.Block("Wall", 10f, 2f, 1f, 4f); });
         Host.Step();
+        Assets.Child(Level.A.PlayerBullet, "Trail", 0f, 0f).AddComponent<ParticleSystem>();
         Bullet up = Fire(0f, 3f, 90f), atEnemy = Fire(-6f, 0.5f, 180f), atWall = Fire(6f, 1.5f, 0f);
+        GameObject trail = atWall.GetComponentInChildren<ParticleSystem>().gameObject;
         Host.Step();
         // 20 u/s for one frame
         Near(new Vector3(0f, 3.4f, 0f), up.transform.position);
@@ -119,6 +121,8 @@ public class PlayerTests
         // its time is 2 s, then it goes 0.1 s later
         Host.Run(0.3f);
         Assert.False(up);
+        // the detached trail goes after its 1 s duration
+        Assert.False(trail);
         Assert.Empty(Host.Errors);
     }
 
@@ -150,7 +154,7 @@ public class PlayerTests
     [Fact]
     public void ChangeFormSwapsBodyVelocityShieldAndSounds()
     {
-        PlayerBase p = Scenes.LoadSmall();
+        PlayerBase p = Scenes.LoadSmall(b => Level.Block("Wall", 8f, 2f, 1f, 4f));
         Host.Run(0.2f);
         Host.Action("Horizontal", 1f);
         Host.Run(0.3f);
@@ -175,6 +179,13 @@ public class PlayerTests
         Assert.Equal(50f, Level.A.Shield.Value);
         Assert.Contains(Lib.TransformToBall, Scenes.Played(p));
         Assert.Contains(Lib.TransformToWalk, Scenes.Played(p));
+
+        // rolling into the wall's face at 7.5: pushed 0.4 back out and its speed dropped, not left at 7.1
+        ToBall(p, 7f);
+        p.MyRigidBody.velocity = new Vector2(5f, 0f);
+        Scenes.Press("Transform");
+        Host.Run(0.2f);
+        Assert.True(p.transform.position.x < 6.8f, $"{p.transform.position.x}");
         Assert.Empty(Host.Errors);
     }
 
