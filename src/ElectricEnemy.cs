@@ -265,7 +265,7 @@ public class ElectricEnemy : WalkingController, IDamageble {
             // Faces the player before charging; forward is left when localScale.x is positive.
             if (playerPositionX > transform.position.x && transform.localScale.x > 0f && !turningAround)
                 TurnAround();
-            else if (playerPositionX < transform.position.x && transform.localScale.x == -1 && !turningAround)
+            else if (playerPositionX < transform.position.x && transform.localScale.x < 0f && !turningAround)
                 TurnAround();
 
             // Trigger mode lets the enemy pass through and hit the player via OnTriggerEnter2D

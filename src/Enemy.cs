@@ -20,7 +20,7 @@ public abstract class Enemy : MonoBehaviour, IDamageble {
     [SerializeField] public MultiChannelAudioSource multiChannelAudioSource;
     [HideInInspector] public bool dying;
 
-    private BoxCollider2D box;
+    private Collider2D box;
 
     /// <summary>
     /// Hidden, not overridden, by a derived Awake declared with new; such a class has to call
@@ -33,7 +33,7 @@ public abstract class Enemy : MonoBehaviour, IDamageble {
         MyAnimator = GetComponent<Animator>();
         multiChannelAudioSource = GetComponent<MultiChannelAudioSource>();
         StartCoroutine(MultiAudio());
-        box = GetComponent<BoxCollider2D>();
+        box = GetComponent<Collider2D>();
     }
 
     

@@ -128,6 +128,7 @@ public class ShieldEnemy : WalkingController , IDamageble
         }
         else
         {
+            playerNotObstructed = false;
             DetectWallsAndGround();
             CheckIfInBashRadius();
             Walk();
@@ -266,8 +267,10 @@ public class ShieldEnemy : WalkingController , IDamageble
 
     IEnumerator Colorless()
     {
-        // If enemyDeadAudioClip is unassigned this reads a null clip, although Die allows that
-        // case.
+        if (enemyDeadAudioClip == null)
+        {
+            yield break;
+        }
         for (float time = 0; time <= enemyDeadAudioClip.length; time += Time.deltaTime)
         {
             Color color = Color.white;
@@ -343,18 +346,18 @@ public class ShieldEnemy : WalkingController , IDamageble
         damageSource.transform.position.y < transform.position.y + 1.25f &&
         damageSource.transform.position.y > transform.position.y - 1.25f)
         {
-            if (enemyHitAudioClip != null)
+            if (enemyDinkAudioClip != null)
             {
-                multiChannelAudioSource.PlayOneShotAtSequence(enemyHitAudioClip);
+                multiChannelAudioSource.PlayOneShotAtSequence(enemyDinkAudioClip);
             }
             return;
         }
         else
         {
             // Hits from behind or outside the shield box do full damage.
-            if (enemyDinkAudioClip != null)
+            if (enemyHitAudioClip != null)
             {
-                multiChannelAudioSource.PlayOneShotAtSequence(enemyDinkAudioClip);
+                multiChannelAudioSource.PlayOneShotAtSequence(enemyHitAudioClip);
             }
             ApplyHealthChange(damage);
         }

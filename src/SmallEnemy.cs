@@ -148,7 +148,10 @@ public class SmallEnemy : Enemy
 
     void FixedUpdate()
     {
-        MyRigidBody.MovePosition(transform.position + movementVelocity * Time.deltaTime);
+        if (movementVelocity != Vector3.zero)
+        {
+            MyRigidBody.MovePosition(transform.position + movementVelocity * Time.deltaTime);
+        }
         // Reset after each physics step so the enemy stops unless Update sets a new velocity.
         movementVelocity = Vector3.zero;
     }

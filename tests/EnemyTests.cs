@@ -81,6 +81,26 @@ public class EnemyTests
     }
 
     [Fact]
+    public void SmallEnemyWithAnyColliderDiesAndGoes()
+    {
+        SmallEnemy enemy = null;
+        Scenes.LoadSmall(p =>
+        {
+            var go = new GameObject("RoundEnemy") { layer = LayerMask.NameToLayer("Enemy") };
+            go.transform.position = new Vector3(10f, 0.5f, 0f);
+            go.AddComponent<SpriteRenderer>();
+            go.AddComponent<Animator>();
+            go.AddComponent<CircleCollider2D>();
+            go.AddComponent<Rigidbody2D>().isKinematic = true;
+            enemy = go.AddComponent<SmallEnemy>();
+        });
+        Fire(new Vector3(7f, 0.5f), enemy.transform.position, 100f);
+        Host.Run(0.3f);
+        Assert.True(enemy == null);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void BigEnemyWalksOnItsControllerStopsAndTurnsAtWallsAndTurnsToShootWhenHitFromBehind()
     {
         BigEnemy hunter = null, blocked = null, turner = null;
@@ -129,6 +149,11 @@ public class EnemyTests
         Assert.Contains("bash", basher.GetComponent<Animator>().fired);
         Assert.Equal(-1f, patrol.transform.localScale.x);
         Assert.InRange(patrol.transform.position.x, -14.3f, -7f);
+
+        // once the player it saw is out of range it turns at the ledge again
+        GameManager.PlayerInstance.transform.position = new Vector3(-19f, 0.9f, 0f);
+        Assert.True(Until(() => basher.transform.localScale.x > 0f, 8f));
+        Assert.InRange(basher.transform.position.x, 18f, 20f);
         Assert.Empty(Host.Errors);
     }
 
@@ -150,6 +175,11 @@ public class EnemyTests
         Host.Run(0.3f);
         Assert.Equal(80f, enemy.GetHealth());
         Assert.Empty(Object.FindObjectsOfType<Bullet>());
+        // with no death clip it dies and goes at once
+        Host.Set(enemy, "enemyDeadAudioClip", null);
+        Fire(enemy.transform.position + new Vector3(-3f, 0f), enemy.transform.position, 80f);
+        Host.Run(0.3f);
+        Assert.True(enemy == null);
         Assert.Empty(Host.Errors);
     }
 
