@@ -56,7 +56,7 @@ public static class Level
 
     public static void BuildMenu()
     {
-        PlayerBase player = Player(0f, 0.9f);
+        PlayerBase player = Player(0f, 0.8f);
         Managers(player);
         Block("Floor", 0f, -0.5f, 40f, 1f);
         var menu = new GameObject("MainMenu").AddComponent<MainMenu>();

@@ -205,7 +205,6 @@ public class ControlOrb : MonoBehaviour
             yield return null;
         }
 
-        _player.Grounded = true;
         _animator.SetBool("Grounded", _player.Grounded);
 
         yield return null;

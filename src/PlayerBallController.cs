@@ -255,14 +255,14 @@ public class PlayerBallController : MonoBehaviour
     public void MoveAsBall()
     {
         // The axis is negated because positive angular velocity spins counter-clockwise in Unity
-        // 2D, so a negative value here means pressing right.
+        // 2D.
         float horizontal = control.GetAxis("Horizontal") * -1;
-        if (!PlayerBase.FacingRight && horizontal < 0)
+        if (!PlayerBase.FacingRight && horizontal > 0)
         {
             this.transform.localScale = new Vector3(1, this.transform.localScale.y, this.transform.localScale.z);
             PlayerBase.FacingRight = true;
         }
-        else if (PlayerBase.FacingRight && horizontal > 0)
+        else if (PlayerBase.FacingRight && horizontal < 0)
         {
             this.transform.localScale = new Vector3(-1, this.transform.localScale.y, this.transform.localScale.z);
             PlayerBase.FacingRight = false;

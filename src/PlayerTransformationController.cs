@@ -71,9 +71,8 @@ public class PlayerTransformationController : MonoBehaviour {
                 PlayerBase.IsBall = !PlayerBase.IsBall;
                 _player.MyAnimator.SetBool("isBall", PlayerBase.IsBall);
 
-                // Passes quaternion components, not Euler angles, as x and y. The intent is to
-                // zero the z roll the ball picked up while rolling.
-                transform.rotation = Quaternion.Euler(transform.rotation.x, transform.rotation.y, 0);
+                // Zeroes the z roll the ball picked up while rolling.
+                transform.rotation = Quaternion.Euler(0, 0, 0);
 
                 _player.MyBoxCollider.enabled = !PlayerBase.IsBall;
                 _player.MyBallCollider.enabled = PlayerBase.IsBall;

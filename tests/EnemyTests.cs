@@ -60,6 +60,23 @@ public class EnemyTests
         // it stops where the player at 18 comes within its sight range of 5
         Assert.InRange(atWall.transform.position.x, 12.6f, 13.2f);
         Assert.Empty(Host.Errors);
+
+        // one with a round collider, which its required Collider2D allows, dies and goes too
+        SmallEnemy round = null;
+        Scenes.LoadSmall(p =>
+        {
+            var go = new GameObject("RoundEnemy") { layer = LayerMask.NameToLayer("Enemy") };
+            go.transform.position = new Vector3(10f, 0.5f, 0f);
+            go.AddComponent<SpriteRenderer>();
+            go.AddComponent<Animator>();
+            go.AddComponent<CircleCollider2D>();
+            go.AddComponent<Rigidbody2D>().isKinematic = true;
+            round = go.AddComponent<SmallEnemy>();
+        });
+        Fire(new Vector3(7f, 0.5f), round.transform.position, 100f);
+        Host.Run(0.3f);
+        Assert.True(round == null);
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]
@@ -77,26 +94,6 @@ public class EnemyTests
 
         Object.Destroy(cover);
         Assert.NotEmpty(Shots(0.2f));
-        Assert.Empty(Host.Errors);
-    }
-
-    [Fact]
-    public void SmallEnemyWithAnyColliderDiesAndGoes()
-    {
-        SmallEnemy enemy = null;
-        Scenes.LoadSmall(p =>
-        {
-            var go = new GameObject("RoundEnemy") { layer = LayerMask.NameToLayer("Enemy") };
-            go.transform.position = new Vector3(10f, 0.5f, 0f);
-            go.AddComponent<SpriteRenderer>();
-            go.AddComponent<Animator>();
-            go.AddComponent<CircleCollider2D>();
-            go.AddComponent<Rigidbody2D>().isKinematic = true;
-            enemy = go.AddComponent<SmallEnemy>();
-        });
-        Fire(new Vector3(7f, 0.5f), enemy.transform.position, 100f);
-        Host.Run(0.3f);
-        Assert.True(enemy == null);
         Assert.Empty(Host.Errors);
     }
 
