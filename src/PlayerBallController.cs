@@ -141,12 +141,11 @@ public class PlayerBallController : MonoBehaviour
                 _startIsSet = true;
             }
 
-            // The screen position is compared against the player's world position, so the 15 unit
-            // threshold mixes pixel and world units.
+            // The mouse and the player are compared on screen, so the threshold is 15 pixels.
             _location = Input.mousePosition;
             _location.z = 0.0f;
             _mousePosition.transform.localPosition = _main.ScreenToWorldPoint(_location);
-            if (Vector3.Distance(_location, this.transform.position) > 15)
+            if (Vector2.Distance(_location, _main.WorldToScreenPoint(this.transform.position)) > 15)
             {
                 _arrow.gameObject.SetActive(true);
                 _arrow.transform.position = this.transform.position;
