@@ -79,7 +79,7 @@ public class Aiming : MonoBehaviour {
     }
 
     private float CalculateMouseAngle() {
-        Vector2 pointDir = (Vector2) (Camera.main.ScreenToWorldPoint(Input.mousePosition) - transform.position);
+        Vector2 pointDir = Camera.main.ScreenToWorldPoint(Input.mousePosition) - transform.position;
         pointDir.Normalize();
         float angle = Mathf.Atan2(pointDir.y, pointDir.x) * Mathf.Rad2Deg;
 

@@ -11,8 +11,7 @@ public class Collectables : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        // Both checks look at the same collider's tag.
-        if (collision.gameObject.CompareTag("Player") && collision.CompareTag("Player"))
+        if (collision.CompareTag("Player"))
         {
             // Looked up here, so the serialized source field is overwritten.
             source = GetComponent<AudioSource>();

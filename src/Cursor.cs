@@ -59,10 +59,10 @@ public class Cursor : MonoBehaviour
     {
         // The size scales with screen width only and stays square, e.g. 1920 * 0.016 = 30.72,
         // rounded to 31 pixels.
-        float newWidth = float.Parse(Screen.width.ToString())*screenPercentSize;
+        float newWidth = Screen.width*screenPercentSize;
 
-        Width = int.Parse(Mathf.Round(newWidth).ToString());
-        Heigth = int.Parse(Mathf.Round(newWidth).ToString());
+        Width = (int)Mathf.Round(newWidth);
+        Heigth = (int)Mathf.Round(newWidth);
     }
 
 }

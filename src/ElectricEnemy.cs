@@ -302,7 +302,7 @@ public class ElectricEnemy : WalkingController, IDamageble {
 
         // Ledge probe 0.6 ahead, 3 units down against CollisionMask; nothing found means a drop
         // ahead, so turn.
-        var LongRaycast = Physics2D.Raycast(transform.position + ((new Vector3(-0.6f, 0))* transform.localScale.x), Vector3.down, 3f, (int)CollisionMask);
+        var LongRaycast = Physics2D.Raycast(transform.position + ((new Vector3(-0.6f, 0))* transform.localScale.x), Vector3.down, 3f, CollisionMask);
 
         foreach (var hit in hits) {
             if (hit.distance <= 0.4 && hit.transform.CompareTag("Ground") && !turningAround && !jumping) {
