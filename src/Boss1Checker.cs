@@ -56,10 +56,10 @@ public class Boss1Checker : MonoBehaviour
         {
 
             System.Random random = new System.Random();
-            int newInteger = random.Next(blobbers.Length);
-            float timeInt = random.Next(2, 6);
-            StartCoroutine(blobbers[newInteger].Blob(timeInt));
-            yield return new WaitForSeconds(timeInt);
+            int blobberIndex = random.Next(blobbers.Length);
+            float waitTime = random.Next(2, 6);
+            StartCoroutine(blobbers[blobberIndex].Blob(waitTime));
+            yield return new WaitForSeconds(waitTime);
             FlyEnemies = GetComponentsInChildren<FlyEnemy>();
         }
 

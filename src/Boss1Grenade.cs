@@ -50,18 +50,18 @@ public class Boss1Grenade : MonoBehaviour {
     /// </summary>
     void Detonate() {
         exploding = true;
-        Collider2D[] col = Physics2D.OverlapCircleAll(transform.position, ExplosionRadius, (int)affectedLayers);
+        Collider2D[] col = Physics2D.OverlapCircleAll(transform.position, ExplosionRadius, affectedLayers);
         // Instance IDs of objects already hit, so an object with several colliders inside the
         // circle is damaged only once.
         List<int> damaged = new List<int>();
         foreach (Collider2D c in col) {
-            bool d = false;
+            bool alreadyDamaged = false;
             foreach (int i in damaged) {
                 if (c.gameObject.GetInstanceID() == i) {
-                    d = true;
+                    alreadyDamaged = true;
                 }
             }
-            if (c.GetComponent<IDamageble>() != null && !d) {
+            if (c.GetComponent<IDamageble>() != null && !alreadyDamaged) {
                 damaged.Add(c.gameObject.GetInstanceID());
                 c.GetComponent<IDamageble>().GetDamaged(transform, ExplosionDamage);
             }

@@ -25,7 +25,7 @@ public class FlyBlobber : MonoBehaviour {
         yield return new WaitForSeconds(wait);
         if (alive == true) {
             GameObject child = Instantiate(fly, transform.position, transform.rotation, transform);
-            child.GetComponent<FlyEnemy>().StartThing(Waypoints[0], Waypoints[1], true);
+            child.GetComponent<FlyEnemy>().StartPatrol(Waypoints[0], Waypoints[1], true);
         }
     }
 

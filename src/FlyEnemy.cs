@@ -68,7 +68,7 @@ public class FlyEnemy : MonoBehaviour , IDamageble
         {
             // Waypoints are offsets from the spawn position; indices 0 and 1 are read, so any
             // non-empty array needs at least two entries or this throws.
-            StartThing(Waypoints[0], Waypoints[1]);
+            StartPatrol(Waypoints[0], Waypoints[1]);
         }
         
         // The tracking loop ends once dropping is set, so after death only the Drop coroutine
@@ -220,8 +220,7 @@ public class FlyEnemy : MonoBehaviour , IDamageble
 
     void CheckIfPlayerInRangeOfCharge()
     {
-        var distance = chargeDistance;
-        if (PlayerDistance < distance)
+        if (PlayerDistance < chargeDistance)
         {
             // This can be reached twice in one frame; the charging flag is set only inside the
             // coroutine, so repeated calls start more Charge coroutines.
@@ -236,10 +235,8 @@ public class FlyEnemy : MonoBehaviour , IDamageble
         // The target is sampled a quarter second after the trigger, giving the player that delay
         // to move before the lock.
         _chargeTargetPos = player.transform.position;
-        Vector3 wop;
-        Vector3 position = transform.position;
-        wop = _chargeTargetPos - position;
-        var angle = Mathf.Atan2(wop.y, wop.x) * Mathf.Rad2Deg;
+        Vector3 direction = _chargeTargetPos - transform.position;
+        var angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
         // Rotate is relative, so the sprite turns by the angle minus 90 from its current rotation;
         // the art is assumed to face up.
         transform.Rotate(0,0,angle-90);
@@ -279,23 +276,23 @@ public class FlyEnemy : MonoBehaviour , IDamageble
             damaging = true;
             Destroy(crosshairInstance);
             var hitObjects = Physics2D.OverlapCircleAll(transform.position, blastRadius, affectedLayers);
-            List<int> toBeDamaged = new List<int>();
+            List<int> damaged = new List<int>();
             
             foreach (var hitObject in hitObjects)
             {
-                bool shouldNotResume = false;
+                bool alreadyDamaged = false;
                 // Instance IDs of already damaged objects are stored so an object with several
                 // colliders in the circle is hit only once.
-                foreach (var index in toBeDamaged)
+                foreach (var id in damaged)
                 {
-                    if (hitObject.gameObject.GetInstanceID() == index)
+                    if (hitObject.gameObject.GetInstanceID() == id)
                     {
-                        shouldNotResume = true;
+                        alreadyDamaged = true;
                     }
                 }
-                if(hitObject.GetComponent<IDamageble>() != null && !shouldNotResume)
+                if(hitObject.GetComponent<IDamageble>() != null && !alreadyDamaged)
                 {
-                    toBeDamaged.Add(hitObject.gameObject.GetInstanceID());
+                    damaged.Add(hitObject.gameObject.GetInstanceID());
                     // Every IDamageble in range takes damage, the player and other enemies alike.
                     hitObject.GetComponent<IDamageble>().GetDamaged(transform, ExplosionDamage);
                 }
@@ -318,11 +315,11 @@ public class FlyEnemy : MonoBehaviour , IDamageble
             yield return null;
 
             transform.position = Vector3.MoveTowards(transform.position, transform.position+ Vector3.down, step*4);
-            RaycastHit2D[] hit = Physics2D.RaycastAll(transform.position, Vector2.down, 0.5f);
-            foreach (var ground in hit)
+            RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position, Vector2.down, 0.5f);
+            foreach (var hit in hits)
             {
                 // The fall ends with a blast on Ground, Player or Enemy within half a unit below.
-                if (ground.transform.CompareTag("Ground") || ground.transform.CompareTag("Player") || ground.transform.CompareTag("Enemy"))
+                if (hit.transform.CompareTag("Ground") || hit.transform.CompareTag("Player") || hit.transform.CompareTag("Enemy"))
                 {
                     Boom();
                     dropping = false;
@@ -405,7 +402,7 @@ public class FlyEnemy : MonoBehaviour , IDamageble
         }
     }
 
-    public void StartThing(Vector3 Waypoint1, Vector3 Waypoint2,bool damageErything = false)
+    public void StartPatrol(Vector3 Waypoint1, Vector3 Waypoint2,bool damageErything = false)
     {
         Waypoints = new Vector3[2];
         Waypoints[0] = Waypoint1;

@@ -39,9 +39,9 @@ public class GameManager : MonoBehaviour
     public void PlayerDied()
     {
         // The death count is stored in PlayerPrefs, so it persists between game sessions.
-        int pd = PlayerPrefs.GetInt("Deaths", 0);
-        pd = pd + 1;
-        PlayerPrefs.SetInt("Deaths", pd);
+        int deaths = PlayerPrefs.GetInt("Deaths", 0);
+        deaths = deaths + 1;
+        PlayerPrefs.SetInt("Deaths", deaths);
 
         StartCoroutine(WaitAndRespawn());
     }

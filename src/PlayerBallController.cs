@@ -63,10 +63,8 @@ public class PlayerBallController : MonoBehaviour
         while (!init)
         {
             control = ReInput.players.GetPlayer(0);
-            int tempInt = PlayerPrefs.GetInt("invertStick", 0);
-            invert = System.Convert.ToBoolean(tempInt);
-            int tempInt2 = PlayerPrefs.GetInt("Gamepad", 0);
-            gamepad = System.Convert.ToBoolean(tempInt2);
+            invert = System.Convert.ToBoolean(PlayerPrefs.GetInt("invertStick", 0));
+            gamepad = System.Convert.ToBoolean(PlayerPrefs.GetInt("Gamepad", 0));
             init = true;
             yield return null;
         }
@@ -176,12 +174,12 @@ public class PlayerBallController : MonoBehaviour
     {
         // The stick must pass 0.65 on one axis to arm the launch, and 0.75 before the aim
         // direction is updated, which keeps the last clear direction as the stick springs back.
-        float tempF = 0.65f;
-        float tempM = -tempF;
-        if (control.GetAxis("AimY") < tempM || control.GetAxis("AimY") > tempF || control.GetAxis("AimX") < tempM || control.GetAxis("AimX") > tempF)
+        float armThreshold = 0.65f;
+        float negativeArmThreshold = -armThreshold;
+        if (control.GetAxis("AimY") < negativeArmThreshold || control.GetAxis("AimY") > armThreshold || control.GetAxis("AimX") < negativeArmThreshold || control.GetAxis("AimX") > armThreshold)
         {
-            float tempAngleOffset = 0.1f;
-            if (control.GetAxis("AimY") > tempF + tempAngleOffset || control.GetAxis("AimY") < tempM - tempAngleOffset || control.GetAxis("AimX") < tempM - tempAngleOffset || control.GetAxis("AimX") > tempF + tempAngleOffset)
+            float aimMargin = 0.1f;
+            if (control.GetAxis("AimY") > armThreshold + aimMargin || control.GetAxis("AimY") < negativeArmThreshold - aimMargin || control.GetAxis("AimX") < negativeArmThreshold - aimMargin || control.GetAxis("AimX") > armThreshold + aimMargin)
             {
                 _arrow.gameObject.SetActive(true);
                 _arrow.transform.position = this.transform.position;
@@ -223,7 +221,7 @@ public class PlayerBallController : MonoBehaviour
     {
         // The ball leaves opposite to the arrow: the angle is turned into a unit vector and then
         // negated.
-        Vector2 direction = (Vector2)(Quaternion.AngleAxis(mouseAngle, Vector3.forward) * Vector3.right);
+        Vector2 direction = Quaternion.AngleAxis(mouseAngle, Vector3.forward) * Vector3.right;
         direction.Normalize();
         _player.PlayerAudioController.PlayLaunchSound(0);
 
@@ -275,10 +273,8 @@ public class PlayerBallController : MonoBehaviour
     /// </summary>
     public void UpdateInputs()
     {
-        int tempInt = PlayerPrefs.GetInt("invertStick", 0);
-        invert = System.Convert.ToBoolean(tempInt);
-        int tempInt2 = PlayerPrefs.GetInt("Gamepad", 0);
-        gamepad = System.Convert.ToBoolean(tempInt2);
+        invert = System.Convert.ToBoolean(PlayerPrefs.GetInt("invertStick", 0));
+        gamepad = System.Convert.ToBoolean(PlayerPrefs.GetInt("Gamepad", 0));
         _chargeJump.UpdateInputs();
     }
 }

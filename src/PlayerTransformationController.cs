@@ -262,10 +262,10 @@ public class PlayerTransformationController : MonoBehaviour {
         }
 
         bool spaceRightUpper = spaceRight;
-        RaycastHit2D[] hitsRight2 = Physics2D.RaycastAll(transform.position + new Vector3(0, -0.15f, 0),
+        RaycastHit2D[] hitsRightLower = Physics2D.RaycastAll(transform.position + new Vector3(0, -0.15f, 0),
             Vector2.right, 1f);
-        if (hitsRight2.Length != 0) {
-            foreach (var hit in hitsRight2) {
+        if (hitsRightLower.Length != 0) {
+            foreach (var hit in hitsRightLower) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceRight = false;
                     break;
@@ -298,10 +298,10 @@ public class PlayerTransformationController : MonoBehaviour {
         }
 
         bool spaceLeftUpper = spaceLeft;
-        RaycastHit2D[] hitsLeft2 = Physics2D.RaycastAll(transform.position + new Vector3(0, -0.15f, 0),
+        RaycastHit2D[] hitsLeftLower = Physics2D.RaycastAll(transform.position + new Vector3(0, -0.15f, 0),
             Vector2.left, 1f);
-        if (hitsLeft2.Length != 0) {
-            foreach (var hit in hitsLeft2) {
+        if (hitsLeftLower.Length != 0) {
+            foreach (var hit in hitsLeftLower) {
                 if (hit.transform.CompareTag("Ground")) {
                     spaceLeft = false;
                     break;

@@ -60,9 +60,9 @@ public class SmallSmasherBehaviour : MonoBehaviour
     {
         // Each step covers a tenth of the distance, so a pass takes ten steps. Example: distance 5
         // gives 0.5 per step, and timeToHit 10 gives 0.01 s per step.
-        float applitude = 0.1f * distance;
+        float step = 0.1f * distance;
         float delay = 0.1f / timeToHit;
-        float multiplier = 0;
+        float travelled = 0;
         smashing = true;
 
         // waitDelay is applied only before the first smash, because startDelayed stays true
@@ -73,12 +73,11 @@ public class SmallSmasherBehaviour : MonoBehaviour
             startDelayed = true;
         }
 
-        while(multiplier < distance)
+        while(travelled < distance)
         {
-            Vector2 dir = UpdateDirection(applitude, smashing);
-            transform.position = dir;
+            transform.position = UpdateDirection(step, smashing);
 
-            multiplier += applitude;
+            travelled += step;
             yield return new WaitForSeconds(delay);
         }
 
@@ -101,16 +100,15 @@ public class SmallSmasherBehaviour : MonoBehaviour
 
     IEnumerator ReturnToOriginal()
     {
-        float applitude = 0.1f * distance;
+        float step = 0.1f * distance;
         float delay = 0.1f / returnTime;
-        float multiplier = 0;
+        float travelled = 0;
         yield return new WaitForSeconds(waitDelay);
-        while(multiplier < distance)
+        while(travelled < distance)
         {
-            Vector2 dir = UpdateDirection(applitude, smashing);
-            transform.position = dir;
+            transform.position = UpdateDirection(step, smashing);
 
-            multiplier += applitude;
+            travelled += step;
             yield return new WaitForSeconds(delay);
         }
 
@@ -122,43 +120,43 @@ public class SmallSmasherBehaviour : MonoBehaviour
     /// The axis comes from comparing the two targets, and a difference in x takes priority. When
     /// smash is false the same step is taken in reverse.
     /// </summary>
-    Vector2 UpdateDirection(float direction, bool smash)
+    Vector2 UpdateDirection(float step, bool smash)
     {
         if(smash)
         {
             if(targetTrans.position.x < startTrans.position.x)// towards left
             {
-                return new Vector2(transform.position.x + -direction, transform.position.y);
+                return new Vector2(transform.position.x + -step, transform.position.y);
             }
             else if(targetTrans.position.x > startTrans.position.x)// towards right
             {
-                return new Vector2(transform.position.x + direction, transform.position.y);
+                return new Vector2(transform.position.x + step, transform.position.y);
             }
             else if(targetTrans.position.y > startTrans.position.y)// towards up
             {
-                return new Vector2(transform.position.x, transform.position.y + direction);
+                return new Vector2(transform.position.x, transform.position.y + step);
             }
             else// towards down
             {
-                return new Vector2(transform.position.x, transform.position.y + -direction);
+                return new Vector2(transform.position.x, transform.position.y + -step);
             }
         }
 
         if(targetTrans.position.x < startTrans.position.x)// towards left
         {
-            return new Vector2(transform.position.x -  -direction, transform.position.y);
+            return new Vector2(transform.position.x -  -step, transform.position.y);
         }
         else if(targetTrans.position.x > startTrans.position.x)// towards right
         {
-            return new Vector2(transform.position.x - direction, transform.position.y);
+            return new Vector2(transform.position.x - step, transform.position.y);
         }
         else if(targetTrans.position.y > startTrans.position.y)// towards up
         {
-            return new Vector2(transform.position.x, transform.position.y - direction);
+            return new Vector2(transform.position.x, transform.position.y - step);
         }
         else// towards down
         {
-            return new Vector2(transform.position.x, transform.position.y -  -direction);
+            return new Vector2(transform.position.x, transform.position.y -  -step);
         }
     }
 

@@ -28,7 +28,7 @@ public class Turret : MonoBehaviour, IDamageble
     public AudioClip enemyDeadAudioClip;
     public AudioClip enemyHitAudioClip;
     bool dying;
-    Quaternion _startingPos;
+    Quaternion _startingRotation;
     Vector3 _chargeTargetPos;
     [SerializeField] MultiChannelAudioSource multiChannelAudioSource;
     [SerializeField] private GameObject deathEffect;
@@ -37,7 +37,7 @@ public class Turret : MonoBehaviour, IDamageble
     {
         SpriteRenderer = GetComponentInChildren<SpriteRenderer>();
         player = GameManager.PlayerInstance;
-        _startingPos = transform.rotation;
+        _startingRotation = transform.rotation;
         StartCoroutine(MultiAudio());
     }
 
@@ -66,13 +66,12 @@ public class Turret : MonoBehaviour, IDamageble
             // waiting.
             if (CheckBetween)
             {
-                var player = this.player.transform;
+                var playerTransform = player.transform;
                 // Sets the player's own rotation to zero on every aimed shot.
-                player.rotation = Quaternion.Euler(0, 0, 0);
-                _chargeTargetPos = player.position;
+                playerTransform.rotation = Quaternion.Euler(0, 0, 0);
+                _chargeTargetPos = playerTransform.position;
 
-                Vector3 dir = transform.position;
-                dir = _chargeTargetPos - dir;
+                Vector3 dir = _chargeTargetPos - transform.position;
                 float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
                 transform.rotation = Quaternion.Euler(0, 0, 0);
                 // Minus 90 because the turret art points up along its local Y, while the angle is
@@ -101,7 +100,7 @@ public class Turret : MonoBehaviour, IDamageble
                 charging = false;
             }
         }
-        transform.rotation = _startingPos;
+        transform.rotation = _startingRotation;
         yield return null;
     }
 
