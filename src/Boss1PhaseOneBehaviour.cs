@@ -21,7 +21,7 @@ public class Boss1PhaseOneBehaviour : MonoBehaviour {
     Boss1 boss;
     PlayerBase player;
     Smash smash;
-    Vector3 movementVelocity;
+    Vector3 targetPosition;
     bool charging;
     bool isSmashing;
     bool isWalking;
@@ -66,48 +66,47 @@ public class Boss1PhaseOneBehaviour : MonoBehaviour {
     /// </summary>
     IEnumerator PhaseOneMovement() {
         while (Alive) {
-            bool b = true;
+            bool noGroundAhead = true;
             // Keeps facing the player. Forward is localScale.x * Vector3.left, so positive scale
             // faces left and every offset below is mirrored by the flip.
             if (transform.position.x > player.transform.position.x && FacingRight || transform.position.x < player.transform.position.x && !FacingRight) {
                 TurnAround();
             }
             // Ray starts half a unit below centre and reaches 6 units forward. On a Ground hit a
-            // walking boss stops, otherwise it steps backward, and b blocks the approach below.
+            // walking boss stops, otherwise it steps backward, and the approach below is blocked.
             RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position + new Vector3(0f, -0.5f), transform.localScale.x * Vector2.left, 6f);
             foreach (var hit in hits) {
                 if (hit.transform.CompareTag("Ground") && !jumping) {
                     if (hit.distance <= 7.7f && isWalking) {
                         isWalking = false;
-                        movementVelocity = transform.position;
+                        targetPosition = transform.position;
                     } else if (hit.distance < 7.5f) {
                         isWalking = true;
-                        movementVelocity = Vector3.MoveTowards(transform.position, transform.position + transform.localScale.x * Vector3.right, speed * Time.deltaTime);
+                        targetPosition = Vector3.MoveTowards(transform.position, transform.position + transform.localScale.x * Vector3.right, speed * Time.deltaTime);
                     }
-                    b = false;
+                    noGroundAhead = false;
                 }
             }
             // Within 6 units of the player the boss halts. Beyond that it walks forward only if no
             // Ground was ahead.
             if (Vector3.Distance(transform.position, player.transform.position) <= 6f && isWalking && !jumping) {
                 isWalking = false;
-                movementVelocity = transform.position;
+                targetPosition = transform.position;
             }
-            if (Vector3.Distance(transform.position, player.transform.position) >= 6f & b) {
+            if (Vector3.Distance(transform.position, player.transform.position) >= 6f & noGroundAhead) {
                 isWalking = true;
-                movementVelocity = Vector3.MoveTowards(transform.position, transform.position + transform.localScale.x * Vector3.left, speed * Time.deltaTime);
+                targetPosition = Vector3.MoveTowards(transform.position, transform.position + transform.localScale.x * Vector3.left, speed * Time.deltaTime);
             }
             CheckIfInShootingRange();
             CheckIfInBashRadius();
             // During the 0.4 s shooting window the boss holds still, overriding every step chosen
             // above.
             if (shooting) {
-                movementVelocity = transform.position;
+                targetPosition = transform.position;
             }
             boss.MyAnimator.SetBool("Walking", isWalking);
-            // movementVelocity holds a target position, not a velocity, and reaches the transform
-            // only here.
-            transform.position = movementVelocity;
+            // The target position reaches the transform only here.
+            transform.position = targetPosition;
             yield return null;
         }
     }

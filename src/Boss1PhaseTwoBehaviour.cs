@@ -18,7 +18,7 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
     Vector3 lastPosition;
     CinemachineBasicMultiChannelPerlin noise;
     bool charging;
-    bool charg;
+    bool dashing;
     bool isSmashing;
     bool FacingRight;
     float speed;
@@ -53,8 +53,8 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
     /// Collision for the charge attack.
     /// </summary>
     private void OnCollisionEnter2D(Collision2D collision) {
-        // Only hurts while charg is set, from the end of the charge-up until the wall hit.
-        if (collision.transform.CompareTag("Player") && charg) {
+        // Only hurts while dashing is set, from the end of the charge-up until the wall hit.
+        if (collision.transform.CompareTag("Player") && dashing) {
             GameObject player = collision.transform.gameObject;
             if (player.GetComponent<IDamageble>() != null) {
                 player.transform.position = Vector3.MoveTowards(player.transform.position, player.transform.position + new Vector3(transform.localScale.x * 4f, 2f), speed * 3f);
@@ -130,13 +130,13 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
         while (elapsedTime < 1f) {
             yield return fadeInstruction;
             elapsedTime += Time.deltaTime;
-            c.b = 1f - Mathf.Clamp01(elapsedTime / 1);
-            c.g = 1f - Mathf.Clamp01(elapsedTime / 1);
+            c.b = 1f - Mathf.Clamp01(elapsedTime);
+            c.g = 1f - Mathf.Clamp01(elapsedTime);
             image.color = c;
         }
         yield return null;
         boss.multiChannelAudioSource.PlayOneShotAtSequence(chargeSound);
-        bool act = charg = true;
+        bool act = dashing = true;
         yield return null;
         while (act) {
             RaycastHit2D[] hits;
@@ -149,7 +149,7 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
             }
             foreach (var hit in hits) {
                 if (hit.transform.CompareTag("Ground")) {
-                    act = charg = false;
+                    act = dashing = false;
                     boss.multiChannelAudioSource.PlayOneShotAtSequence(wallInpact);
                 }
             }
@@ -171,8 +171,8 @@ public class Boss1PhaseTwoBehaviour : MonoBehaviour {
         while (elapsedTime < 0.5f) {
             yield return fadeInstruction;
             elapsedTime += Time.deltaTime;
-            c.g = 1f * Mathf.Clamp01(elapsedTime / 0.5f);
-            c.b = 1f * Mathf.Clamp01(elapsedTime / 0.5f);
+            c.g = Mathf.Clamp01(elapsedTime / 0.5f);
+            c.b = Mathf.Clamp01(elapsedTime / 0.5f);
             image.color = c;
         }
         transform.position = lastPosition;

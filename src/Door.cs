@@ -31,10 +31,9 @@ public class Door : MonoBehaviour
     private void Awake()
     {
         boxCollider = GetComponent<BoxCollider2D>();
-        // Names are swapped: width holds size.y and height holds size.x, the distance the door
-        // slides.
-        width = boxCollider.size.y;
-        height = boxCollider.size.x;
+        // The door slides by its width.
+        width = boxCollider.size.x;
+        height = boxCollider.size.y;
         playerLayer = LayerMask.GetMask("Player");
     }
     private void Start()
@@ -46,13 +45,13 @@ public class Door : MonoBehaviour
             closedPosition = openPosition;
             // A door placed open has its closed spot one slide distance along transform.right; a
             // closed door opens the same distance the other way.
-            closedPosition += transform.right * height;
+            closedPosition += transform.right * width;
         }
         else
         {
             closedPosition = transform.position;
             openPosition = closedPosition;
-            openPosition += -transform.right * height;
+            openPosition += -transform.right * width;
         }
         if (startImmediately)
         {
@@ -151,7 +150,7 @@ public class Door : MonoBehaviour
     {
         // If the player is in the doorway, closing is retried every 0.3 seconds until the way is
         // clear.
-        if (Physics2D.BoxCast(openPosition, new Vector2(width, width), 0f, transform.right, height * 1.5f, playerLayer))
+        if (Physics2D.BoxCast(openPosition, new Vector2(height, height), 0f, transform.right, width * 1.5f, playerLayer))
         {
             Invoke("CloseDoorMethod", 0.3f);
             return false;

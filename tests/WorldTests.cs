@@ -112,7 +112,7 @@ public class WorldTests
         Assert.Equal(-1f, boss.transform.localScale.x);
         Assert.Contains("Bash2", animator.fired);
         // killed mid-dash, the charge stops where it is
-        RunUntil(() => Host.Get<bool>(boss.phaseTwo, "charg"), 6f);
+        RunUntil(() => Host.Get<bool>(boss.phaseTwo, "dashing"), 6f);
         boss.GetDamaged(behind, 1000f);
         Host.Step();
         float x = boss.transform.position.x;
